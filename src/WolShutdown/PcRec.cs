@@ -1,0 +1,14 @@
+using System.Net.Sockets;
+using System.Windows.Forms;
+using ObleRio;
+
+namespace ObleRio.WolShutdown
+{
+  /// <summary>
+  /// One computer on the network; every field starts as an empty string rather than null.
+  /// </summary>
+  public class PcRec
+  {
+    public string Name = "", Mac = "", Ip = "", Note = "";
+  }
+}
