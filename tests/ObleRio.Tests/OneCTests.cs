@@ -30,10 +30,11 @@ namespace ObleRio.Tests
             Directory.SetCurrentDirectory(d);
             try
             {
+                var platforms = KyOneC.Platforms();
                 // Under Mono both program folders are the current one, so each version comes twice.
                 Assert.Equal(new[] { "8.3.10.2 (64-bit)", "8.3.10.2 (32-bit)", "8.3.9.1 (64-bit)", "8.3.9.1 (32-bit)" },
-                             KyOneC.Platforms().Select(p => p.ToString()));
-                Assert.EndsWith(Path.Combine("8.3.10.2", "bin", "1cv8.exe"), KyOneC.Platforms()[0].Exe);
+                             platforms.Select(p => p.ToString()));
+                Assert.EndsWith(Path.Combine("8.3.10.2", "bin", "1cv8.exe"), platforms[0].Exe);
             }
             finally { Directory.SetCurrentDirectory(was); Directory.Delete(d, true); }
         }
