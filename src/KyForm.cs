@@ -299,8 +299,8 @@ namespace ObleRio
       {
         // This uses the same 62% red and yellow split as the main window stripe, here on a
         // 640-pixel bar.
-        e.Graphics.FillRectangle(new SolidBrush(Ky.Red), 0, 0, sep.Width * 62 / 100, 3);
-        e.Graphics.FillRectangle(new SolidBrush(Ky.Yellow), sep.Width * 62 / 100, 0, sep.Width, 3);
+        using (SolidBrush r = new SolidBrush(Ky.Red)) e.Graphics.FillRectangle(r, 0, 0, sep.Width * 62 / 100, 3);
+        using (SolidBrush y = new SolidBrush(Ky.Yellow)) e.Graphics.FillRectangle(y, sep.Width * 62 / 100, 0, sep.Width, 3);
       };
       root.Controls.Add(sep);
 
