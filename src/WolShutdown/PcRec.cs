@@ -1,7 +1,3 @@
-using System.Net.Sockets;
-using System.Windows.Forms;
-using ObleRio;
-
 namespace ObleRio.WolShutdown
 {
   /// <summary>
