@@ -93,14 +93,14 @@ namespace ObleRio
         Dock = DockStyle.Right, AutoSize = true,
         TextAlign = ContentAlignment.MiddleRight,
         Padding = new Padding(0, 6, 10, 0),
-        Text = "ObleRio · 1C proqramlaşdırma və təhsil mərkəzi · oblerio.example",
+        Text = "ObleRio · 1C proqramlaşdırma və təhsil mərkəzi · " + Ky.SiteShort,
         LinkColor = Ky.Yellow, ActiveLinkColor = Color.White,
         LinkBehavior = LinkBehavior.HoverUnderline
       };
       // The link covers only the trailing address, so the start index is the text length minus the
-      // address length; a change to either string must keep the address at the end.
-      site.LinkArea = new LinkArea(site.Text.Length - "oblerio.example".Length, "oblerio.example".Length);
-      site.LinkClicked += delegate { Ky.OpenUrl("https://oblerio.example"); };
+      // address length; the text must keep the address at its end.
+      site.LinkArea = new LinkArea(site.Text.Length - Ky.SiteShort.Length, Ky.SiteShort.Length);
+      site.LinkClicked += delegate { Ky.OpenUrl(Ky.Site); };
       foot.Controls.Add(_status);
       foot.Controls.Add(site);
 
@@ -308,9 +308,9 @@ namespace ObleRio
                           Ky.UiBold, Ky.Red, 640, new Padding(0, 0, 0, 6)));
       root.Controls.Add(L("ObleRio Bakıda fəaliyyət göstərən komandadır: 1C proqramlaşdırma, sistem inteqrasiyası, n8n əsaslı biznes avtomatlaşdırması və 1C təlimləri (fərdi və korporativ kurslar) üzrə xidmət göstərir.",
                           Ky.UiFont, Ky.Dark, 640, new Padding(0, 0, 0, 8)));
-      root.Controls.Add(L("oblerio.example saytında pulsuz 1C emalları, onlayn alətlər (əmək haqqı, kredit, ƏDV kalkulyatorları, QR Studio), 1C xətaları kataloqu, kurs proqramı və məqalələr var. Bu tətbiq ObleRio tərəfindən pulsuz paylanır.",
+      root.Controls.Add(L(Ky.SiteShort + " saytında pulsuz 1C emalları, onlayn alətlər (əmək haqqı, kredit, ƏDV kalkulyatorları, QR Studio), 1C xətaları kataloqu, kurs proqramı və məqalələr var. Bu tətbiq ObleRio tərəfindən pulsuz paylanır.",
                           Ky.UiFont, Ky.Dark, 640, new Padding(0, 0, 0, 8)));
-      root.Controls.Add(L("Sayt: oblerio.example   ·   Telefon: +000 00 000 00 00",
+      root.Controls.Add(L("Sayt: " + Ky.SiteShort + "   ·   Telefon: " + Ky.Phone,
                           Ky.UiFont, Ky.Gray, 640, new Padding(0, 0, 0, 12)));
 
       // With RightToLeft, the button added first sits at the far right.
@@ -320,8 +320,8 @@ namespace ObleRio
         Size = new Size(640, 40), Margin = new Padding(0)
       };
       Button ok = Ky.Btn("Bağla", false, delegate { Close(); });
-      Button site = Ky.Btn("oblerio.example saytına keç", true,
-                           delegate { Ky.OpenUrl("https://oblerio.example"); });
+      Button site = Ky.Btn(Ky.SiteShort + " saytına keç", true,
+                           delegate { Ky.OpenUrl(Ky.Site); });
       btns.Controls.Add(ok);
       btns.Controls.Add(site);
       root.Controls.Add(btns);
