@@ -140,7 +140,7 @@ namespace ObleRio
 
           // A window opened through ShowCentered is captured in place of the main form; with
           // --kyabout the About window takes precedence over both.
-          Form target = ShotTarget != null ? ShotTarget : (Form)this;
+          Form target = ShotTarget ?? this;
           if (about)
           {
             KyAbout ab = new KyAbout(_title, _subtitle, _aboutText);
